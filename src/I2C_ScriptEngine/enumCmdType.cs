@@ -1,0 +1,15 @@
+namespace I2C_ScriptEngine
+{
+    /// <summary>Тип команд в скрипте</summary>
+    public enum enumCmdType
+    {
+        /// <summary>запись в сенсор</summary>
+        cmdIIC = 0,
+        /// <summary>Vcc</summary>
+        cmdVcc = 1,
+        /// <summary>Speed</summary>
+        cmdSpeed = 2,
+        /// <summary>задержка выполнения команды</summary>
+        cmdDelay = 3
+    }
+}
