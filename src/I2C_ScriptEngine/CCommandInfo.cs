@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PP_COM_Wrapper;
+using PortLibrary;
 
 namespace I2C_ScriptEngine
 {
@@ -226,6 +227,9 @@ namespace I2C_ScriptEngine
         public uint timeStamp;
         public bool NewLine;// true if command should be send on new line
         protected PSoCProgrammerCOM_ObjectClass pp;
+        protected IPort m_port;
+        /// <summary>Number of bus transactions the command stands for.</summary>
+        protected int m_trnCount;
 
         public CmdInfo()
         {
@@ -247,7 +251,7 @@ namespace I2C_ScriptEngine
         /// Copies only the shared status fields, not pp, so subclasses add their own fields after
         /// the call.
         /// </summary>
-        protected void CopyTo(ref CmdInfo cmdInfo)
+        protected virtual void CopyTo(ref CmdInfo cmdInfo)
         {
             cmdInfo.m_Cmd = this.m_Cmd;
             cmdInfo.m_hr = this.m_hr;
@@ -265,6 +269,11 @@ namespace I2C_ScriptEngine
         public void SetPP(PSoCProgrammerCOM_ObjectClass pp)
         {
             this.pp = pp;
+        }
+
+        public void SetPP(IPort port)
+        {
+            this.m_port = port;
         }
 
         public enumCmdType GetCmdType()

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 namespace I2C_ScriptEngine
 {
     /// <summary>Элемент таблицы лексической разборки IIC команд</summary>
-    class Lexem
+    public class Lexem
     {
         /// <summary>В анализаторе инициализируется имя элемента(хранится как строка - string)</summary>
         public string LexName;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using PSoC.AppInterfaces;
-using PSoC.AppTypes;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using PP_COM_Wrapper;
@@ -711,7 +709,7 @@ namespace I2C_ScriptEngine
         private bool CheckRestart()
         {
             bool restart = false;
-            if (AuxTable.Count > 0 && AuxTable[AuxTable.Count - 1].GetCmdType() == enumCMD.enumCMD_I2C_Master_Write)
+            if (AuxTable.Count > 0 && AuxTable[AuxTable.Count - 1].GetCmdType() == enumCmdType.cmdIIC)
             {
                 // Assumes the previous write command has at least one segment.
                 if (((AuxTable[AuxTable.Count - 1] as CommandInfoI2C).dataIn[(AuxTable[AuxTable.Count - 1] as CommandInfoI2C).dataIn.Count - 1].mode & 8) == 8)
@@ -1209,16 +1207,4 @@ namespace I2C_ScriptEngine
         } // end of Stop function
     }; // end of CScriptEngine class
 
-    // class Lexem
-    public class Lexem        // Properties of current Lexem
-    {                                  
-        public string LexName;                // Name of the current Lexem
-        public LexemType LexType;             // Type of the current Lexem
-        public int St_Pos;                    // Start position of command
-        public int End_Pos;                   // End position of command
-        public int LNumber;                   // Command number in script
-        public LexemType Syntax_Status;       // Lexem type that -1 - correctly executed by Syntax Analizer
-        public int Index;
-        public int b_Index;
-    } // end of Lexem class
 }	// end of namespace

@@ -10,6 +10,10 @@ namespace I2C_ScriptEngine
         /// <summary>Speed</summary>
         cmdSpeed = 2,
         /// <summary>задержка выполнения команды</summary>
-        cmdDelay = 3
+        cmdDelay = 3,
+        /// <summary>SPI</summary>
+        cmdSPI = 4,
+        /// <summary>RX8</summary>
+        cmdRX8 = 5
     }
 }
