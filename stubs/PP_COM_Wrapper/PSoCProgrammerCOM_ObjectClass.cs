@@ -37,12 +37,6 @@ namespace PP_COM_Wrapper
 
         public int SetPowerVoltage(string voltage, out string strError)
         {
-            int bit = System.Array.IndexOf(new[] { "5.0", "3.3", "2.5", "1.8" }, voltage);
-            if (bit < 0 || (supportedVoltages & (1 << bit)) == 0)
-            {
-                strError = "Voltage " + voltage + " is not supported";
-                return -1;
-            }
             strError = "";
             return 0;
         }

@@ -11,7 +11,6 @@ namespace I2C_ScriptEngine.Tests
     {
         public readonly List<string> Texts = new List<string>();
         public readonly List<bool> Results = new List<bool>();
-        public readonly List<CmdInfo> Commands = new List<CmdInfo>();
         public readonly List<uint> Stamps = new List<uint>();
         public readonly List<string> Errors = new List<string>();
         public readonly ManualResetEvent Done = new ManualResetEvent(false);
@@ -35,7 +34,6 @@ namespace I2C_ScriptEngine.Tests
             string text;
             Results.Add(cmdInfo.GetCmdResult(out text));
             Texts.Add(text);
-            Commands.Add(cmdInfo);
             Stamps.Add(cmdInfo.timeStamp);
         }
 
