@@ -15,11 +15,10 @@ namespace I2C_ScriptEngine.Tests
                 .Select(h => System.Convert.ToByte(h, 16)).ToArray();
         }
 
-        static RecordingLog RunCommands(CScriptEngine engine, RecordingLog log, List<CmdInfo> cmds)
+        static void RunCommands(CScriptEngine engine, RecordingLog log, List<CmdInfo> cmds)
         {
             Assert.True(engine.RunCommands(cmds, 1, 0));
             log.WaitFor(engine);
-            return log;
         }
 
         /// <summary>An engine that holds a parsed script, as RunCommands needs, and its command list.</summary>
