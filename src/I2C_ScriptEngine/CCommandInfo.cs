@@ -48,10 +48,10 @@ namespace I2C_ScriptEngine
                     case enumVcc.VOLT_50V:
                         if ((volt & 0x01) != 0)
                         {
-                            // The result of SetPowerVoltage is overwritten by PowerOn, so only the
-                            // power-on result is reported.
+                            // Power goes on only at a voltage the programmer accepted.
                             m_hr = pp.SetPowerVoltage("5.0", out m_strError);
-                            m_hr = pp.PowerOn(out m_strError);
+                            if (m_hr >= 0)
+                                m_hr = pp.PowerOn(out m_strError);
                         }
                         break;
 
@@ -59,7 +59,8 @@ namespace I2C_ScriptEngine
                         if ((volt & 0x02) != 0)
                         {
                             m_hr = pp.SetPowerVoltage("3.3", out m_strError);
-                            m_hr = pp.PowerOn(out m_strError);
+                            if (m_hr >= 0)
+                                m_hr = pp.PowerOn(out m_strError);
                         }
                         break;
 
@@ -67,7 +68,8 @@ namespace I2C_ScriptEngine
                         if ((volt & 0x04) != 0)
                         {
                             m_hr = pp.SetPowerVoltage("2.5", out m_strError);
-                            m_hr = pp.PowerOn(out m_strError);
+                            if (m_hr >= 0)
+                                m_hr = pp.PowerOn(out m_strError);
                         }
                         break;
                         
@@ -75,7 +77,8 @@ namespace I2C_ScriptEngine
                         if ((volt & 0x08) != 0)
                         {
                             m_hr = pp.SetPowerVoltage("1.8", out m_strError);
-                            m_hr = pp.PowerOn(out m_strError);
+                            if (m_hr >= 0)
+                                m_hr = pp.PowerOn(out m_strError);
                         }
                         break;
                         
@@ -86,6 +89,7 @@ namespace I2C_ScriptEngine
             }
             catch
             {
+                m_hr = -1;
             }
 
             if (m_hr < 0)

@@ -56,7 +56,7 @@ namespace I2C_ScriptEngine
         private Regex delayRE = new Regex(@"^\[[d|D][e|E][l|L][a|A][y|Y]=[0-9][0-9]?[0-9]?[0-9]?[0-9]?[0-9]?[0-9]?[0-9]?[0-9]?[0-9]?\]$");
 
         /// <summary>регулярное выражение для проверки синтаксиса директивы Vdd источника питания</summary>
-        private Regex vccRE = new Regex(@"^\[[v|V][c|C][c|C]=(0|0.0|5|5.0|3.3|2.5|1.8)[v|V]\]$");
+        private Regex vccRE = new Regex(@"^\[[v|V][c|C][c|C]=(0|0\.0|5|5\.0|3\.3|2\.5|1\.8)[v|V]\]$");
 
         /// <summary>регулярное выражение для проверки синтаксиса директивы скорости передачи бит</summary>
         private Regex   speedRE = new Regex(@"^\[[s|S][p|P][e|E][e|E][d|D]=(50|400|100)[k|K]\]$");
@@ -763,6 +763,9 @@ namespace I2C_ScriptEngine
 
             CLexemT.UpdateIndex(iIndex, LexemStruct.Index);
             CLexemT.UpdateByteNumber(iIndex, LexemStruct.b_Index);
+            // Only the variable branches set the indexes, so the next row starts without them.
+            LexemStruct.Index = 0;
+            LexemStruct.b_Index = 0;
 
             // Only the first IIC_ERROR since the table was empty is kept, so the editor can jump
             // to the earliest error.
@@ -940,13 +943,13 @@ namespace I2C_ScriptEngine
                     St_Pos          = i;
                     End_Pos         = i;
                     str             = "";
-                    ret = CheckDirective(ref i, CommandLine, out St_Pos, out End_Pos, out LexemStruct.LexType, out str);
+                    int hr = CheckDirective(ref i, CommandLine, out St_Pos, out End_Pos, out LexemStruct.LexType, out str);
                     // Resumes after the directive even when it failed, so its inner characters are
                     // not analysed again.
                     i               = End_Pos;
                     LexName         = str;
                     // CheckDirective never returns E_OUT_OF_RANGE, so this branch is never taken.
-                    if (ret == E_OUT_OF_RANGE)
+                    if (hr == E_OUT_OF_RANGE)
                     {
                         LexemStruct.LexName = LexName;
                         // The error branches overwrite LexType with IIC_ERROR before str03 is
@@ -969,7 +972,7 @@ namespace I2C_ScriptEngine
                         LastError = "'" + str03 + "' out of range !!!";
                         ret     = E_OUT_OF_RANGE; // секция Syntax Error
                     }
-                    else if (ret == E_BAD_SYNTAX)
+                    else if (hr == E_BAD_SYNTAX)
                     {
                         LexemStruct.LexName = LexName;
                         LexemStruct.LexType = lexType;
@@ -1015,14 +1018,14 @@ namespace I2C_ScriptEngine
                     St_Pos      = i;
                     End_Pos     = i;
                     str         = "";
-                    ret         = Variable(ref i, CommandLine, out St_Pos, out End_Pos, out str);
+                    int hr      = Variable(ref i, CommandLine, out St_Pos, out End_Pos, out str);
                     LexName     = str;
                     i           = End_Pos;
 
                     int Index       = -1;
                     // A well-formed variable that is not declared, or whose byte index is too
                     // large, is also an error.
-                    if (!SUCCEEDED(ret) || !CheckVariableList(LexName, out Index, g_VarStruct))
+                    if (!SUCCEEDED(hr) || !CheckVariableList(LexName, out Index, g_VarStruct))
                     {
                         LexemStruct.LexName = LexName;
                         LexemStruct.LexType = lexType;
@@ -1194,9 +1197,7 @@ namespace I2C_ScriptEngine
 
                 i = End_Pos;
                 LastError = "Not allowed symbol occured: '";
-                // The message holds only the last character of the bad token, since i now points
-                // at End_Pos.
-                LastError = LastError + CommandLine[i];
+                LastError = LastError + LexName;
                 LastError = LastError + "'";
                 ret = E_BAD_SYMBOL;
             }

@@ -15,8 +15,7 @@ namespace I2C_ScriptEngine
         }
         public override int Execute()
         {
-            // Stays -1 if the adapter call throws, since the exception is swallowed and the
-            // command then reports failure.
+            // Stays -1 if the adapter call throws, and the exception's message becomes the error.
             m_hr = -1;
             try
             {
@@ -38,8 +37,10 @@ namespace I2C_ScriptEngine
                         break;
                 }
             }
-            catch
-            { }
+            catch (System.Exception e)
+            {
+                m_strError = e.Message;
+            }
             return m_hr;
         }
         public override bool GetCmdResult(out string strResult )

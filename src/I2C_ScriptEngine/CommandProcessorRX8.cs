@@ -82,9 +82,9 @@ namespace I2C_ScriptEngine
                 {
                     if (matchedHeaderBytes > 0)
                     {
-                        // Recheck this byte as a possible first header byte after a partial match
-                        // fails.
-                        i--;
+                        // After a partial match fails, the search restarts at the byte after the
+                        // partial match's first byte.
+                        i -= matchedHeaderBytes;
                     }
                     j = 0;
                     matchedHeaderBytes = 0;
@@ -160,7 +160,7 @@ namespace I2C_ScriptEngine
                     {
                         if (matchedHeaderBytes > 0)
                         {
-                            j--;
+                            j -= matchedHeaderBytes;
                         }
                         matchIndex = 0;
                         matchedHeaderBytes = 0;

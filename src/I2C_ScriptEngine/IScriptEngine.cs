@@ -85,7 +85,7 @@ namespace I2C_ScriptEngine
 
         /// <summary>
         /// Analyses and runs the script; RunResult gives the position of the first error or the
-        /// number of recognised commands.
+        /// number of recognised commands, and result -3 while a run is still going.
         /// </summary>
         RunResult RunScript(string script, int count, int period);
 

@@ -110,6 +110,14 @@ namespace I2C_ScriptEngine
 
         public RunResult RunScript(string script, int count, int period)
         {
+            // Parsing would rebuild the table that a running thread reads, so a busy engine
+            // starts nothing and answers -3.
+            if (IsBusy())
+            {
+                RunResult busy = new RunResult();
+                busy.result = -3;
+                return busy;
+            }
             RunResult res = ParseScript(script);
             // A script with no commands is returned as is, and the repeat settings and the thread
             // are left untouched.
@@ -668,11 +676,11 @@ namespace I2C_ScriptEngine
             {
                 return false;
             }
-            AuxTable = cmds;
             if (IsBusy())
             {
                 return false;
             }
+            AuxTable = cmds;
             SetRepeatCountValue(count);
             SetScanPeriodCountValue(period);
             Start();

@@ -120,6 +120,8 @@ namespace I2C_ScriptEngine.Tests
         [InlineData(RX8_CMD_TYPE.NOT_SYNC, "", "", "01 02 03")]
         [InlineData(RX8_CMD_TYPE.HALF_SYNC, "AA 55", "", "00 11 AA 55 01 02 03")]
         [InlineData(RX8_CMD_TYPE.FULL_SYNC, "AA", "0D", "22 AA 01 02 03 0D")]
+        [InlineData(RX8_CMD_TYPE.HALF_SYNC, "AA AA 55", "", "AA AA AA 55 01 02 03 AA AA 55 09 09 09")]
+        [InlineData(RX8_CMD_TYPE.FULL_SYNC, "AA AA 55", "0D", "AA AA AA 55 01 02 03 0D AA AA 55 09 09 09 0D")]
         public void RX8_FindsItsFrameAndLogsThePayload(RX8_CMD_TYPE type, string header, string tail, string stream)
         {
             RecordingLog log = new RecordingLog();

@@ -138,6 +138,24 @@ namespace I2C_ScriptEngine.Tests
         }
 
         [Fact]
+        public void Busy_RunScriptAndRunCommandsLeaveTheRunningTable()
+        {
+            RecordingLog log = new RecordingLog();
+            CScriptEngine engine = TestEngine.Create(log, out _);
+            List<CmdInfo> other;
+            TestEngine.Create(new RecordingLog(), out _).GetPreparsedInfo("w 08 01 p", out other);
+
+            engine.RunScript("w 08 00 p", 0, 5);
+            Assert.False(engine.RunCommands(other, 1, 0));
+            Assert.Equal(-3, engine.RunScript("w 08 02 p", 1, 0).result);
+            Thread.Sleep(50);
+            Assert.True(engine.IsBusy());
+            engine.Stop();
+
+            Assert.All(log.Texts, t => Assert.Equal("w 08+ 00+ p ", t));
+        }
+
+        [Fact]
         public void GetPreparsedInfo_ParsesWithoutRunningAndRunCommandsRunsIt()
         {
             RecordingLog log = new RecordingLog();

@@ -65,6 +65,17 @@ namespace I2C_ScriptEngine.Tests
         }
 
         [Theory]
+        [InlineData("w 08 0g [delay=1]")]
+        [InlineData("w 08 0g @a")]
+        public void StripCommand_KeepsAnEarlierErrorOfTheLine(string line)
+        {
+            CLexemAnalizer lexer = new CLexemAnalizer(new CLexemTable());
+            lexer.SetCommandLine(line, 0);
+
+            Assert.True(lexer.StripCommand(new Variables()) < 0);
+        }
+
+        [Theory]
         [InlineData("w 08 00 + +\n 11 p")]
         [InlineData("w 08 00\n+ 11 p")]
         [InlineData("w 08 00 + ; dangling")]

@@ -203,6 +203,8 @@ namespace ut.ScriptEngine
 						Type esType=Type.GetType(es.eventSourceType);
 						if(esType==null)
 						{
+							sw.Close();
+							sr.Close();
 							throw new ScriptException(ScriptError.NoSuchType,"在宿主程序中无法找到类型："+es.eventSourceType);
 						}
 						foreach (string referEvent in es.referEvents)
@@ -210,6 +212,8 @@ namespace ut.ScriptEngine
 							System.Reflection.EventInfo evt=esType.GetEvent(referEvent);
 							if (evt==null)
 							{
+								sw.Close();
+								sr.Close();
 								throw new ScriptException(ScriptError.NoSuchEvent,"在宿主程序中无法找到类"+es.eventSourceType+"的事件"+referEvent);
 							}
 							string delegateName=evt.EventHandlerType.FullName;
@@ -385,6 +389,7 @@ namespace ut.ScriptEngine
 						Type esType=GetType(es.eventSourceType);
 						if(esType==null)
 						{
+							sw.Close();
 							throw new ScriptException(ScriptError.NoSuchType,"在宿主程序中无法找到类型："+es.eventSourceType);
 						}
 						for (int i=0 ; i<es.referEvents.Count; i++)
@@ -393,6 +398,7 @@ namespace ut.ScriptEngine
 							System.Reflection.EventInfo evt=esType.GetEvent(referEvent);
 							if (evt==null)
 							{
+								sw.Close();
 								throw new ScriptException(ScriptError.NoSuchEvent,"在宿主程序中无法找到类"+es.eventSourceType+"的事件"+referEvent);
 							}
 							string delegateName=evt.EventHandlerType.FullName;
@@ -450,11 +456,12 @@ namespace ut.ScriptEngine
 		/// <param name="assemblyFileData">raw data of the compiled dll</param>
 		public void Run(string anemSpace,byte[] assemblyFileData)
 		{
+			NameSpace=anemSpace;
 			Assembly assembly=Assembly.Load(assemblyFileData);
 			if(assembly==null)
 				throw new ScriptException(ScriptError.CantLoadAssembly,"不能加载脚本程序集");
-			// The startup type is found through the NameSpace property. It must match the
-			// namespace used when compiling.
+			// The startup type is found in the namespace given, which must match the one used
+			// when compiling.
 			Type startupType=assembly.GetType(NameSpace+"._startup__");
 			if(startupType==null)
 				throw new ScriptException(ScriptError.CantLoadAssembly,"加载的程序集不是一个脚本程序集");
@@ -568,14 +575,16 @@ namespace ut.ScriptEngine
 			{
 				item.isRefered=false;
 				item.isEventRefered=false;
+				item.referEvents.Clear();
+				item.eventHandleFunctionNames.Clear();
 			}
 		}
 		// get undefined error object name from err info....
 		private string GetUndefineName(string err)
 		{
 			// Compiler messages may quote the name with curly quotes, depending on the compiler's
-			// language. Straight quotes are tried next. Without a quoted pair, an empty string is
-			// returned.
+			// language. Straight double quotes are tried next, then the single quotes of English
+			// messages. Without a quoted pair, an empty string is returned.
 			int first=err.IndexOf( '“' );
 			int last=err.IndexOf('”',first+1);
 			if(first==-1||last==-1)
@@ -584,7 +593,12 @@ namespace ut.ScriptEngine
 				last=err.IndexOf('"',first+1);
 				if(first==-1||last==-1)
 				{
-					return string.Empty;
+					first=err.IndexOf( '\'' );
+					last=err.IndexOf('\'',first+1);
+					if(first==-1||last==-1)
+					{
+						return string.Empty;
+					}
 				}
 			}
 			// This is the text between the first pair of quotes found.
