@@ -394,12 +394,11 @@ namespace I2C_ScriptEngine
             {
                 // не поддерживаемый синтаксис
                 lexType = LexemType.IIC_ERROR;
-                // Returns -1, which equals E_BAD_SYNTAX, so the caller reports a syntax error;
-                // E_OUT_OF_RANGE is never returned here.
-                return -1;
+                // The caller reports a syntax error; E_OUT_OF_RANGE is never returned here.
+                return E_BAD_SYNTAX;
             }
 
-            return 0;
+            return S_OK;
         }
 
         /// <summary>Распознавание переменных</summary>

@@ -205,7 +205,7 @@ namespace I2C_ScriptEngine
             }
 
             hThread.Abort();
-            hThread.Join(1000);    //1 sec
+            hThread.Join(ThreadMonitor.AbortTimeout);
 
             Thread.Sleep(100);    //0.1 sec
             hThread = null;
@@ -1210,8 +1210,8 @@ namespace I2C_ScriptEngine
         public void Stop()
         {
             KillThread();
-            // -100 with "Aborted" is the result reported to the log when the user stops the run.
-            logSystem.ExecutionDone(-100, "Aborted");
+            // E_ABORT with "Aborted" is the result reported to the log when the user stops the run.
+            logSystem.ExecutionDone(Constants.E_ABORT, "Aborted");
         } // end of Stop function
     }; // end of CScriptEngine class
 
