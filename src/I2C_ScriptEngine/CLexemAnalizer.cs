@@ -951,8 +951,8 @@ namespace I2C_ScriptEngine
                     if (hr == E_OUT_OF_RANGE)
                     {
                         LexemStruct.LexName = LexName;
-                        // The error branches overwrite LexType with IIC_ERROR before str03 is
-                        // chosen, so the directive name in the message stays empty.
+                        // The error branches overwrite LexType with IIC_ERROR before directiveName
+                        // is chosen, so the directive name in the message stays empty.
                         LexemStruct.LexType = lexType;
                         LexemStruct.St_Pos = St_Pos;
                         LexemStruct.End_Pos = End_Pos;
@@ -960,15 +960,15 @@ namespace I2C_ScriptEngine
                         LexemStruct.Syntax_Status = LexemType.NONE;
 
                         AddLexem();
-                        String str03 = "";
+                        String directiveName = "";
                         if (LexemStruct.LexType == LexemType.IIC_DELAY)
-                            str03 = "Delay";
+                            directiveName = "Delay";
                         else if (LexemStruct.LexType == LexemType.IIC_VCC)
-                            str03 = "Vcc";
+                            directiveName = "Vcc";
                         else if (LexemStruct.LexType == LexemType.IIC_SPEED)
-                            str03 = "Speed";
+                            directiveName = "Speed";
 
-                        LastError = "'" + str03 + "' out of range !!!";
+                        LastError = "'" + directiveName + "' out of range !!!";
                         ret     = E_OUT_OF_RANGE; // секция Syntax Error
                     }
                     else if (hr == E_BAD_SYNTAX)
@@ -981,15 +981,15 @@ namespace I2C_ScriptEngine
                         LexemStruct.Syntax_Status = LexemType.NONE;
 
                         AddLexem();
-                        String str03 = "";
+                        String directiveName = "";
                         if (LexemStruct.LexType == LexemType.IIC_DELAY)
-                            str03 = "Delay";
+                            directiveName = "Delay";
                         else if (LexemStruct.LexType == LexemType.IIC_VCC)
-                            str03 = "Vcc";
+                            directiveName = "Vcc";
                         else if (LexemStruct.LexType == LexemType.IIC_SPEED)
-                            str03 = "Speed";
+                            directiveName = "Speed";
 
-                        LastError = "Not allowed '"+ str03 + "' syntax !!!";
+                        LastError = "Not allowed '"+ directiveName + "' syntax !!!";
                         ret     = E_BAD_SYNTAX; // секция Syntax Error
                     }
                     else

@@ -44,11 +44,11 @@ namespace I2C_ScriptEngine
                 byte[] dataO = null;
                 object dataI;
 
-                int mds = dataIn[i].mode;
+                int mode = dataIn[i].mode;
                 int length = dataIn[i].dataIn.Length;
-                int speed = dataIn[i].delay;
+                int delay = dataIn[i].delay;
 
-                hr = pp.I2C_DataTransfer(Address, mds, length, (object)dataIn[i].dataIn, out dataI, out m_strError);
+                hr = pp.I2C_DataTransfer(Address, mode, length, (object)dataIn[i].dataIn, out dataI, out m_strError);
                 if (!SUCCEEDED(hr))
                 {
                     break;
@@ -56,8 +56,8 @@ namespace I2C_ScriptEngine
 
                 // A delay of -1 means no pause after the step; any other value is passed to
                 // Thread.Sleep in milliseconds.
-                if (speed != -1)
-                { Thread.Sleep(speed); }
+                if (delay != -1)
+                { Thread.Sleep(delay); }
 
                 dataO = dataI as byte[];
                 // From the second step on, the first returned byte is skipped when copying, so
@@ -74,7 +74,7 @@ namespace I2C_ScriptEngine
         }
         private int CopyDataToDataOut(CommandInfoI2C cmdInfo, byte[] dataO, int indexO, int indexT, int j)
         {
-            int t = cmdInfo.dataIn[j].dataIn.Length;
+            int dataInPacketLen = cmdInfo.dataIn[j].dataIn.Length;
             int delay = cmdInfo.dataIn[j].delay;
             int mode = cmdInfo.dataIn[j].mode;
 
@@ -83,7 +83,7 @@ namespace I2C_ScriptEngine
             // copy, which skips it when indexO is 1.
             if (dataO.Length == 1)
             {
-                if (t == 0 && delay != -1 && (mode == 0 || mode == 1) ||
+                if (dataInPacketLen == 0 && delay != -1 && (mode == 0 || mode == 1) ||
                     (mode == 8 || mode == 9))
                 { }
                 else

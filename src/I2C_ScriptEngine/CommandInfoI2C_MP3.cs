@@ -56,7 +56,7 @@ namespace I2C_ScriptEngine
         public override int Execute()
         {
             int hr = 0;
-            int dataToSend = 0;
+            int index = 0;
             m_strError = "";
 
             for (int i = 0; i < dataIn.Count; i++)
@@ -71,7 +71,7 @@ namespace I2C_ScriptEngine
                     break;
                 }
                 dataI = dataO as byte[];
-                dataToSend = CopyDataToDataOut(this, dataI, offset, dataToSend, i);
+                index = CopyDataToDataOut(this, dataI, offset, index, i);
             }
             m_hr = hr;
             return m_hr;
@@ -156,7 +156,7 @@ namespace I2C_ScriptEngine
             {
                 string strAck = "-";
                 byte[] dataI = CreateDataIn(cmdInfo);
-                bool tranIsValid = false;
+                bool tranFailed = false;
                 // ACKed is only ever set to true here, and only when the reply byte is exactly 1.
                 // Otherwise it keeps the caller's value.
                 if (cmdInfo.dataOut[startPos] == 1)
@@ -166,14 +166,14 @@ namespace I2C_ScriptEngine
                 for (int i = startPos; i < endPos; i++)
                 {
                     // Once any byte is not acknowledged, every later byte is marked "-" too.
-                    if (((cmdInfo.dataOut[i] & 0x01) != 0) && (!tranIsValid))
+                    if (((cmdInfo.dataOut[i] & 0x01) != 0) && (!tranFailed))
                     {
                         strAck = "+";
                     }
                     else
                     {
                         strAck = "-";
-                        tranIsValid = true;
+                        tranFailed = true;
                     }
 
                     if (i == startPos)

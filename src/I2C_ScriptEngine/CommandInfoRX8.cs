@@ -51,9 +51,9 @@ namespace I2C_ScriptEngine
                     return hr; 
                 }
                 dataI = dataO as byte[];
-                bool isBufferOverLoaded = cmdRX8Processor.CopyDataToBuffer(dataI);
-                // CopyDataToBuffer returns false on overflow, despite the variable's name.
-                if (!isBufferOverLoaded)
+                bool isCopied = cmdRX8Processor.CopyDataToBuffer(dataI);
+                // CopyDataToBuffer returns false on overflow.
+                if (!isCopied)
                 {
                     m_strError = "Buffer overloaded! Can not synchronize with a slave!";
                     return -1;

@@ -55,7 +55,7 @@ namespace I2C_ScriptEngine
         public override int Execute()
         {
             int hr = 0;
-            int dataToSend = 0;
+            int index = 0;
 
             m_strError = "";
 
@@ -87,7 +87,7 @@ namespace I2C_ScriptEngine
                     offset = 1;
                 }
 
-                dataToSend = CopyDataToDataOut(this, dataI, offset, dataToSend, i);
+                index = CopyDataToDataOut(this, dataI, offset, index, i);
 
 
             }

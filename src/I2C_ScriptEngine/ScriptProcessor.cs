@@ -148,9 +148,8 @@ namespace I2C_ScriptEngine
             int hResult = 0;
             
             int RepeatCount = this.GetRepeatCountValue();
-            // RepeatCount only tells whether counting is on, while RepeatCount2 is the one that
-            // counts down.
-            int RepeatCount2 = this.GetRepeatCountValue();
+            // RepeatCount only tells whether counting is on, while RepeatsLeft counts down.
+            int RepeatsLeft = this.GetRepeatCountValue();
 
             int ScanPeriodCount = this.GetScanPeriodCountValue();
             bool fCancelLoop = false;
@@ -172,7 +171,7 @@ namespace I2C_ScriptEngine
                 // Sleeps between passes. With a count of 3 the passes see 3, 2 and 1, so the table
                 // runs three times with two sleeps and no wait after the last pass. A count of 1
                 // never sleeps.
-                if (RepeatCount2 != 1)
+                if (RepeatsLeft != 1)
                 {
                     System.Threading.Thread.Sleep(ScanPeriodCount);
                 }
@@ -180,8 +179,8 @@ namespace I2C_ScriptEngine
                 // decrement counter of repeat count
                 if (RepeatCount > 0)
                 {
-                    RepeatCount2--;
-                    if (RepeatCount2 <= 0)
+                    RepeatsLeft--;
+                    if (RepeatsLeft <= 0)
                     {
                         fCancelLoop = true;
                     }

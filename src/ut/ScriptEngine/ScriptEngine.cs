@@ -454,9 +454,9 @@ namespace ut.ScriptEngine
 		/// run the compiled dll from a byte array
 		/// </summary>
 		/// <param name="assemblyFileData">raw data of the compiled dll</param>
-		public void Run(string anemSpace,byte[] assemblyFileData)
+		public void Run(string nameSpace,byte[] assemblyFileData)
 		{
-			NameSpace=anemSpace;
+			NameSpace=nameSpace;
 			Assembly assembly=Assembly.Load(assemblyFileData);
 			if(assembly==null)
 				throw new ScriptException(ScriptError.CantLoadAssembly,"不能加载脚本程序集");
@@ -659,11 +659,11 @@ namespace ut.ScriptEngine
 		private Type GetType(string typeName)
 		{
 			Type t=null;
-			Assembly[] ass=AppDomain.CurrentDomain.GetAssemblies();
-			foreach(Assembly ass2 in ass)
+			Assembly[] assemblies=AppDomain.CurrentDomain.GetAssemblies();
+			foreach(Assembly assembly in assemblies)
 			{
 				// The first loaded assembly that defines the type name wins.
-				t=ass2.GetType(typeName);
+				t=assembly.GetType(typeName);
 				if(t!=null)
 					return t;
 			}
