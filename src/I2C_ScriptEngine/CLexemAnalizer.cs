@@ -452,7 +452,6 @@ namespace I2C_ScriptEngine
                 if (ch == '_' || (char.ToUpper(ch) >= char.ToUpper('a') && char.ToUpper(ch) <= char.ToUpper('z')))
                 {
                     LexemStr += Command[index];
-                    str = "";
                     str = ch.ToString();
 
                     index++;
@@ -503,7 +502,6 @@ namespace I2C_ScriptEngine
                 if ((char.ToUpper(ch) >= char.ToUpper('a') && char.ToUpper(ch) <= char.ToUpper('z')) || ch == '_')
                 {
                     LexemStr += ch;
-                    str = "";
                     str = ch.ToString();
 
                     index++;
@@ -1033,8 +1031,7 @@ namespace I2C_ScriptEngine
                         LexemStruct.LNumber = ACLNumber;
                         LexemStruct.Syntax_Status = LexemType.NONE;
                         LexemStruct.Index = Index;
-                        int Index1 = -1;
-                        LexemStruct.b_Index = Index1;
+                        LexemStruct.b_Index = -1;
                         AddLexem();
                         LastError = "Not allowed 'Variable' syntax !!!";
                         ret     = E_BAD_SYNTAX; // секция Syntax Error

@@ -48,7 +48,7 @@ namespace I2C_ScriptEngine
                 int length = dataIn[i].dataIn.Length;
                 int delay = dataIn[i].delay;
 
-                hr = pp.I2C_DataTransfer(Address, mode, length, (object)dataIn[i].dataIn, out dataI, out m_strError);
+                hr = pp.I2C_DataTransfer(Address, mode, length, dataIn[i].dataIn, out dataI, out m_strError);
                 if (!SUCCEEDED(hr))
                 {
                     break;
@@ -260,24 +260,24 @@ namespace I2C_ScriptEngine
         /// Concatenates the sent bytes of all steps in order, e.g. steps of 2 and 3 bytes give a
         /// 5-byte array.
         /// </summary>
-        private byte [] CreateDataIn(CmdInfo cmdInfo )
+        private byte [] CreateDataIn(CommandInfoI2C cmdInfo )
         {
             int totalLength=0;
             int currentIndex = -1;
             byte[] dataIn = null;
 
-            for (int i = 0; i < ((CommandInfoI2C)cmdInfo).dataIn.Count; i++)
+            for (int i = 0; i < cmdInfo.dataIn.Count; i++)
             {
-                totalLength += ((CommandInfoI2C)cmdInfo).dataIn[i].dataIn.Length;
+                totalLength += cmdInfo.dataIn[i].dataIn.Length;
             }
 
             dataIn = new byte[totalLength];
 
-            for (int j = 0; j < ((CommandInfoI2C)cmdInfo).dataIn.Count; j++)
+            for (int j = 0; j < cmdInfo.dataIn.Count; j++)
             { 
-                for (int k = 0; k < ((CommandInfoI2C)cmdInfo).dataIn[j].dataIn.Length; k++)
+                for (int k = 0; k < cmdInfo.dataIn[j].dataIn.Length; k++)
                 {
-                    dataIn[++currentIndex] = ((CommandInfoI2C)cmdInfo).dataIn[j].dataIn[k];
+                    dataIn[++currentIndex] = cmdInfo.dataIn[j].dataIn[k];
                 }
             }
             return dataIn;

@@ -316,22 +316,22 @@ namespace I2C_ScriptEngine
         /// <summary>
         /// Concatenates all request packets into one array, in order.
         /// </summary>
-        byte[] CreateDataIn(CmdInfo cmdInfo)
+        byte[] CreateDataIn(CommandInfoI2C_MP3 cmdInfo)
         {
             int size = 0;
             int index = -1;
             byte[] ret = null;
-            for (int i = 0; i < (cmdInfo as CommandInfoI2C_MP3).dataIn.Count; i++)
+            for (int i = 0; i < cmdInfo.dataIn.Count; i++)
             {
-                size += (cmdInfo as CommandInfoI2C_MP3).dataIn[i].dataIn.Length;
+                size += cmdInfo.dataIn[i].dataIn.Length;
             }
             ret = new byte[size];
-            for (int i = 0; i < (cmdInfo as CommandInfoI2C_MP3).dataIn.Count; i++)
+            for (int i = 0; i < cmdInfo.dataIn.Count; i++)
             {
-                for (int j = 0; j < (cmdInfo as CommandInfoI2C_MP3).dataIn[i].dataIn.Length; j++)
+                for (int j = 0; j < cmdInfo.dataIn[i].dataIn.Length; j++)
                 {
                     index++;
-                    ret[index] = (cmdInfo as CommandInfoI2C_MP3).dataIn[i].dataIn[j];
+                    ret[index] = cmdInfo.dataIn[i].dataIn[j];
 
                 }
             }

@@ -65,20 +65,18 @@ namespace I2C_ScriptEngine
 
         bool GetCmdResultRX8(CommandInfoRX8 cmdInfo, out string strResult)
         {
-            CommandInfoRX8 cmd = cmdInfo;
-
             // The capacity is only a starting size; each byte actually takes 3 characters. Bytes
             // are separated by single spaces, with none trailing.
-            StringBuilder strRes = new StringBuilder(cmd.dataOut.Length);
+            StringBuilder strRes = new StringBuilder(cmdInfo.dataOut.Length);
             
-            for (int i = 0; i < cmd.dataOut.Length; i++)
+            for (int i = 0; i < cmdInfo.dataOut.Length; i++)
             {
                 string dataByte = "";
 
                 dataByte = Convert.ToString(cmdInfo.dataOut[i], 16).PadLeft(2, '0').ToUpper();
                 strRes.Append(dataByte);
                 
-                if (i != cmd.dataOut.Length - 1)
+                if (i != cmdInfo.dataOut.Length - 1)
                 {
                     strRes.Append(" ");
                 }

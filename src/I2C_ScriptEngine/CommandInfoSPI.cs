@@ -105,17 +105,15 @@ namespace I2C_ScriptEngine
         }
         bool GetCmdResultSPI(CommandInfoSPI cmdInfo, out string strResult)
         {
-            CommandInfoSPI cmd = cmdInfo;
-
-            string wordMode = cmd.Mode;
+            string wordMode = cmdInfo.Mode;
 
             // The capacity is an estimate: the mode word, 3 characters per byte plus separators,
             // and the stop marker.
-            StringBuilder strRes = new StringBuilder(3 + 4 * cmd.dataOut.Length + 3);
+            StringBuilder strRes = new StringBuilder(3 + 4 * cmdInfo.dataOut.Length + 3);
             bool ACKed = true;
 
             strRes.Append(wordMode);
-            for (int i = 0; i < cmd.dataOut.Length; i++)
+            for (int i = 0; i < cmdInfo.dataOut.Length; i++)
             {
                 string dataByte = "";
 
@@ -125,9 +123,9 @@ namespace I2C_ScriptEngine
             }
             // Mode bit 0x08 on the last packet means a stop. The leading space is left out when no
             // bytes were printed, so the result reads "p " after the mode.
-            if (CheckStopByte(cmd.dataIn[cmd.dataIn.Count - 1].mode) == true)
+            if (CheckStopByte(cmdInfo.dataIn[cmdInfo.dataIn.Count - 1].mode) == true)
             {
-                if (cmd.dataOut.Length != 0)
+                if (cmdInfo.dataOut.Length != 0)
                 {
                     strRes.Append(" p ");
                 }

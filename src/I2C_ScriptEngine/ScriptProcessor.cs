@@ -351,7 +351,6 @@ namespace I2C_ScriptEngine
         private int ParseDelay(int index)
         {
             string name = CLexemT.LexemTable[index].LexName;
-            LexemType type = CLexemT.LexemTable[index].LexType;
             string delay = "";
             int posBegin = 0;
             int posEnd = 0;
@@ -1015,7 +1014,6 @@ namespace I2C_ScriptEngine
 
         private void GenerateCmdDelay(ref int i, out CmdInfo cmdInfo)
         {
-            cmdInfo = null;
             cmdInfo = new CommandInfoDelay();
             cmdInfo.SetPP(pp);
             // calculating the delay to delay variable

@@ -157,7 +157,6 @@ namespace ScriptEngine
                     k++;
                 }
             }
-            data = null;
             cmdInfoI2C_MP3.dataIn[cmdInfoI2C_MP3.dataIn.Count - 1].delay = -1;
             // The merged packet takes its mode from the second command, so flags tested on the
             // final mode (such as the stop bit) come from the read half.

@@ -394,7 +394,7 @@ namespace ut.ScriptEngine
 						}
 						for (int i=0 ; i<es.referEvents.Count; i++)
 						{
-							string referEvent = (string)es.referEvents[i];
+							string referEvent = es.referEvents[i];
 							System.Reflection.EventInfo evt=esType.GetEvent(referEvent);
 							if (evt==null)
 							{
